@@ -175,6 +175,7 @@ namespace OTLauncher
 
         private void Discord_Click(object sender, RoutedEventArgs e) => Process.Start(new ProcessStartInfo("https://discord.gg/example-invite") { UseShellExecute = true });
         private void Instagram_Click(object sender, RoutedEventArgs e) => Process.Start(new ProcessStartInfo("https://www.instagram.com/p/example-post/") { UseShellExecute = true });
+        private void Renderer_Click(object sender, RoutedEventArgs e) => new RendererChoiceWindow { Owner = this }.ShowDialog();
         private void Close_Click(object sender, RoutedEventArgs e) => Close();
     }
 }
