@@ -14,10 +14,10 @@ namespace OTLauncher
     /// </summary>
     public partial class MainWindow : Window
     {
-        private string versionUrl = "http://203.0.113.10/version.txt";
-        private string baseDownloadUrl = "http://203.0.113.10";
+        private string versionUrl = "https://203.0.113.10/version.txt";
+        private string baseDownloadUrl = "https://203.0.113.10";
 
-        private string localVersionFile = "version.txt";
+        private string localVersionFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "version.txt");
         private string extractFolder = AppDomain.CurrentDomain.BaseDirectory;
 
         public MainWindow()
@@ -30,6 +30,10 @@ namespace OTLauncher
         // ============================
         private async void Play_Click(object sender, RoutedEventArgs e)
         {
+            // impede um segundo clique enquanto a atualização roda
+            Button playButton = (Button)sender;
+            playButton.IsEnabled = false;
+
             try
             {
                 // mostra a barra de progresso do launcher
@@ -61,6 +65,10 @@ namespace OTLauncher
                 ProgressPanel.Visibility = Visibility.Collapsed;
                 MessageBox.Show("Erro:\n" + ex.Message);
             }
+            finally
+            {
+                playButton.IsEnabled = true;
+            }
         }
 
         // ============================
@@ -90,7 +98,7 @@ namespace OTLauncher
         // ============================
         private async Task DownloadAndExtract(string url)
         {
-            string zipName = "update.zip";
+            string zipName = Path.Combine(extractFolder, "update.zip");
 
             using (HttpClient client = new HttpClient())
             using (HttpResponseMessage response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
