@@ -64,7 +64,7 @@ namespace OTLauncher
             Close();
         }
 
-        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void Window_Closing(object sender, CancelEventArgs e)
         {
             if (!allowClose)
                 e.Cancel = true;
