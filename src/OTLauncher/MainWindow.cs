@@ -26,7 +26,7 @@ namespace OTLauncher
         }
 
         // ============================
-        // BOTÃO JOGAR — TUDO ANTES DO CLIENT
+        // BOTÃO JOGAR — ATUALIZA E ABRE O CLIENT
         // ============================
         private async void Play_Click(object sender, RoutedEventArgs e)
         {
@@ -47,7 +47,7 @@ namespace OTLauncher
                 {
                     string zipUrl = baseDownloadUrl + "/" + serverVersion + "/ixlario.zip";
 
-                    // baixa e extrai TUDO (sem o launcher abrir o client no meio)
+                    // baixa e extrai a atualização
                     await DownloadAndExtract(zipUrl);
 
                     // salva versão local
@@ -57,7 +57,7 @@ namespace OTLauncher
                 // esconde barra de progresso
                 ProgressPanel.Visibility = Visibility.Collapsed;
 
-                // AGORA sim inicia o client
+                // inicia o client
                 StartGame();
             }
             catch (Exception ex)
@@ -157,7 +157,7 @@ namespace OTLauncher
         }
 
         // ============================
-        // AGORA SIM: abre o client
+        // ABRE O CLIENT
         // ============================
         private void StartGame()
         {
