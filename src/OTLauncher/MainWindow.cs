@@ -129,7 +129,7 @@ namespace OTLauncher
             }
 
             // extrai por cima
-            string basePath = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory);
+            string basePath = Path.GetFullPath(extractFolder);
             if (!Path.EndsInDirectorySeparator(basePath))
                 basePath += Path.DirectorySeparatorChar;
 
